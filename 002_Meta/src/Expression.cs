@@ -185,6 +185,8 @@ namespace Meta {
 	    definedP = true;
 	    value = v;
 	}
+
+	public void SetValueB(object v) {SetValueB(v, null);}
 	
 	/// <summary>
 	/// Every occurrence is replaced by a fresh reference node that knows its parent. The single

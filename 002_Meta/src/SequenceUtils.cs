@@ -52,6 +52,14 @@ namespace Meta
             return arr;
         }
 
+        public static T[] Append2<T>(T[] seq1, T[] seq2)
+        {
+            T[] arr = new T[seq1.Length + seq2.Length];
+            seq1.CopyTo(arr, 0);
+            seq2.CopyTo(arr, seq1.Length);
+            return arr;
+        }
+
         public static int IndexOf(object ilst, object ob)
         {
             return ((IList) ilst).IndexOf(ob);
