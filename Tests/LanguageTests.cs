@@ -3,10 +3,20 @@ using System.IO;
 using Meta;
 using Xunit;
 
+// The evaluator's stack and global table are static, as in the program: one evaluation at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
 public class LanguageTests
   {
+  /// <summary>
+  /// TopLevel's static constructor renames symbols such as → before anything is read, as the
+  /// program's start does.
+  /// </summary>
+  static LanguageTests()
+    { System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TopLevel).TypeHandle); }
+
   /// <summary>
   /// Reads and evaluates one command as the Listener does, which ends it with a space.
   /// </summary>
