@@ -59,19 +59,19 @@ namespace MIDISupport
 			// decode.
 			events.Add(new AnEvent());
 			EventCounter = EventCounter + 1;
-			((AnEvent)events[EventCounter]).StatusByte=((AnEvent)events[EventCounter--]).StatusByte;
+			((AnEvent)events[EventCounter]).StatusByte=((AnEvent)events[EventCounter-1]).StatusByte;
 			// Reading stops once the summed event lengths reach the chunk Length from the header;
 			// a Length that overstates the data reads past the chunk.
 			while (count < Length)
 			{
-				events.Add(new AnEvent());
-				events.Add(new AnEvent());			// Prepare the next event to be set.
 				((AnEvent)events[EventCounter]).SetEvent(bReader);		// Get and set next event.
 				count = count + ((AnEvent)events[EventCounter]).TotalLength; // Keep track of events read.
+				events.Add(new AnEvent());			// Prepare the next event to be set.
 				((AnEvent)events[EventCounter+1]).StatusByte=((AnEvent)events[EventCounter]).StatusByte;
 				EventCounter = EventCounter + 1;
 				num++;
 			}
+			events.RemoveAt(EventCounter);	// The last prepared event is never set.
 			ResetCounter();
 		}
 	/// <summary>
@@ -437,6 +437,47 @@ namespace MIDISupport
 					EventCounter = EventCounter + 1;
 				}
 			}
+		}
+	/// <summary>
+	/// A new track holding the events of this track and sometrack merged in time order, ending
+	/// when the longer one ends.
+	/// </summary>
+	/// <param name="sometrack">Track to overlay.</param>
+		public MTrk Overlay(MTrk sometrack)
+		{
+			int endA, endB, last = 0;
+			ArrayList a = TimedEvents(out endA), b = sometrack.TimedEvents(out endB);
+			MTrk result = new MTrk();
+			int i = 0, j = 0;
+			while (i < a.Count || j < b.Count)
+			{
+				// On equal times this track's event goes first.
+				DictionaryEntry next = (j >= b.Count || (i < a.Count && (int)((DictionaryEntry)a[i]).Key <= (int)((DictionaryEntry)b[j]).Key))
+					? (DictionaryEntry)a[i++] : (DictionaryEntry)b[j++];
+				AnEvent copy = new AnEvent((AnEvent)next.Value);
+				copy.NewTimeStamp((int)next.Key - last);
+				last = (int)next.Key;
+				result.AppendEvent(copy);
+			}
+			((AnEvent)result.events[result.events.Count-1]).NewTimeStamp(Math.Max(endA, endB) - last);
+			result.UpdateLength();
+			return result;
+		}
+	/// <summary>
+	/// The events other than end-of-track, each as its absolute time and the event; end is the
+	/// time at which the track ends.
+	/// </summary>
+		ArrayList TimedEvents(out int end)
+		{
+			ArrayList result = new ArrayList();
+			end = 0;
+			foreach (AnEvent e in events)
+			{
+				end += e.TimeStamp;
+				if (e.MetaType != 47)
+					result.Add(new DictionaryEntry(end, e));
+			}
+			return result;
 		}
 		public int GetInstr()
 		{

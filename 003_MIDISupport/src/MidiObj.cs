@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Collections;
+using System.Configuration;
+using System.Diagnostics;
 
 namespace MIDISupport
 {
@@ -70,9 +72,18 @@ namespace MIDISupport
 			FileName = newName;
 			IsModified = true;
 		}
+	/// <summary>
+	/// Hands the notes, saved as a MIDI file, to the player the "MidiPlayer" setting names (a
+	/// command that gets the file's path last), timidity by default, and waits for it.
+	/// </summary>
 		public void Play()
 		{
-
+			string path = Path.Combine(Path.GetTempPath(), "meta-play.mid");
+			new MidiObj(this).Save(path);
+			string[] player = (ConfigurationManager.AppSettings["MidiPlayer"] ?? "timidity -Ow").Split(new char[] {' '}, 2);
+			ProcessStartInfo start = new ProcessStartInfo(player[0], (player.Length > 1 ? player[1] + " " : "") + "\"" + path + "\"");
+			start.UseShellExecute = false;
+			Process.Start(start).WaitForExit();
 		}
 		/// <summary>
 		/// The default object is format 0 with one track, 64 ticks per quarter note, holding only
@@ -107,11 +118,12 @@ namespace MIDISupport
 			int timefactor=0;
 			int inststart=3;
 
-			// Dropping the first character lets a drive-letter path be spotted by ":\" at index 1.
+			// Dropping the first character lets a drive-letter path be spotted by ":\" at index 1;
+			// any other path of an existing file is read too.
 			priceless = token.Remove(0,1);	// Removes drive when parsing.
 			string accident;
 			{
-				if (priceless.StartsWith(":\\"))	// Midifile from hard disk
+				if (priceless.StartsWith(":\\") || File.Exists(token))	// Midifile from disk
 				{
 					FileName=token;
 					midifile = new FileStream(FileName,FileMode.Open, FileAccess.Read);
@@ -475,10 +487,17 @@ namespace MIDISupport
 			MidiObj other;
 			char[] ch = new char[1];
 			ch[0] = ' ';
-			// Each word becomes its own MidiObj and is appended in order, so a tempo or instrument
-			// word is read on its own without its value.
-			foreach (string s in composition.Split(ch,1000))
+			// Each word becomes its own MidiObj and is appended in order; a tempo or instrument
+			// word takes the word after it as its value.
+			string[] words = composition.Split(ch,1000);
+			for (int i = 0; i < words.Length; i++)
 			{
+				string s = words[i];
+				if (i + 1 < words.Length && (s.ToLower() == "tempo" || s.ToLower() == "instr"))
+				{
+					composed.Tracks[0].AppendEvent(new AnEvent(s + " " + words[++i]));
+					continue;
+				}
 				other = new MidiObj(s);
 				composed=composed.Append(other);
 			}
