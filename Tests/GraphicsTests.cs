@@ -13,7 +13,10 @@ namespace Tests
 public class GraphicsTests
   {
   static GraphicsTests()
-    { GraphicObjects.Initialize(); }
+    {
+    Start();
+    GraphicObjects.Initialize();
+    }
 
   /// <summary>
   /// Keeps the images written to it, as the Listener's window shows them.

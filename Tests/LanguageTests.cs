@@ -11,11 +11,14 @@ namespace Tests
 public class LanguageTests
   {
   /// <summary>
-  /// TopLevel's static constructor renames symbols such as → before anything is read, as the
-  /// program's start does.
+  /// Runs TopLevel's static constructor, which renames symbols such as → and binds the builtins,
+  /// before anything is read or a library is initialized, as Main does by making the Listener first.
   /// </summary>
-  static LanguageTests()
+  public static void Start()
     { System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TopLevel).TypeHandle); }
+
+  static LanguageTests()
+    { Start(); }
 
   /// <summary>
   /// Reads and evaluates one command as the Listener does, which ends it with a space.

@@ -12,7 +12,10 @@ namespace Tests
 public class MidiTests
   {
   static MidiTests()
-    { MidiSupport.Initialize(); }
+    {
+    Start();
+    MidiSupport.Initialize();
+    }
 
   static string TempFile(string name)
     { return Path.Combine(Path.GetTempPath(), "meta-test-" + name + ".mid"); }

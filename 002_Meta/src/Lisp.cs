@@ -711,7 +711,15 @@ public abstract class Compiler
     /// so keys stored with a null value are also treated as non-primitive.
     /// </summary>
     public bool PrimitiveP(object x)
-      { return primitiveTable != null && primitiveTable[x] != null;
+      { return primitiveTable != null && primitiveTable[Key(x)] != null;
+      }
+    /// <summary>
+    /// The tables are keyed by GlobalVariable, while a simplified expression refers to one through
+    /// a GlobalVariableReference.
+    /// </summary>
+    public static object Key(object x)
+      { GlobalVariableReference r = x as GlobalVariableReference;
+        return (r == null) ? x : r.variable;
       }
     /// <summary>
     /// A begin is compiled as its body. Back ends that override EmitBody get begin for free.

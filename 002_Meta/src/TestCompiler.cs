@@ -71,9 +71,9 @@ namespace Meta
 			RegisterPrimitive("/", new FixedArityPrimitive(2, new Template(OpCodes.Div)));
 			RegisterPrimitive("<", new FixedArityPrimitive(2, new Template(OpCodes.Clt)), true, false);
 			RegisterPrimitive(">", new FixedArityPrimitive(2, new Template(OpCodes.Cgt)), true, false);
-			// Reversed operands give b > a, which is a < b, not a <= b; equal values yield 0.
-			RegisterPrimitive("<=", new FixedArityPrimitive(2, new Template(OpCodes.Cgt)), true, true);
-			RegisterPrimitive(">=", new FixedArityPrimitive(2, new Template(OpCodes.Clt)), true, true);
+			// a <= b is emitted as not a > b, and a >= b as not a < b.
+			RegisterPrimitive("<=", new FixedArityPrimitive(2, new Template(OpCodes.Cgt, OpCodes.Ldc_I4_0, OpCodes.Ceq)), true, false);
+			RegisterPrimitive(">=", new FixedArityPrimitive(2, new Template(OpCodes.Clt, OpCodes.Ldc_I4_0, OpCodes.Ceq)), true, false);
 			RegisterPrimitive("=", new FixedArityPrimitive(2, new Template(OpCodes.Ceq)), true, false);
 		}
 
@@ -167,8 +167,10 @@ namespace Meta
 			Label doubleLabel2 = doubleILGenerator.DefineLabel();
 
 			c.test.Compile(e,this);
-			// Brfalse branches on zero; needFix conversion leaves 0.0 for float and double tests,
-			// which still counts as false.
+			// Brfalse takes an integer, so the float and double tests, which needFix made 0.0 or
+			// 1.0, are turned back into one first.
+			floatILGenerator.Emit(OpCodes.Conv_I4);
+			doubleILGenerator.Emit(OpCodes.Conv_I4);
 			intILGenerator.Emit(OpCodes.Brfalse, intLabel1); //if false, branch to alternative
 			floatILGenerator.Emit(OpCodes.Brfalse, floatLabel1);
 			doubleILGenerator.Emit(OpCodes.Brfalse, doubleLabel1);
@@ -209,18 +211,18 @@ namespace Meta
 		public override void EmitApplication(Application a, object e)
 		{			
 			//check the compiled procedure
-			if(compiledProcedures.Contains(a.function))
+			if(compiledProcedures.Contains(Key(a.function)))
 			{				
 				for(int i = 0; i < a.arguments.Length; i++)
 					a.arguments[i].Compile(e, this);
 				// Index 0, 1, 2 hold the int, float and double MethodBuilders, matching the order
 				// added in EmitLambda.
 				intILGenerator.Emit(OpCodes.Call, (MethodInfo) 
-					((ArrayList) compiledProcedures[a.function])[0]);
+					((ArrayList) compiledProcedures[Key(a.function)])[0]);
 				floatILGenerator.Emit(OpCodes.Call, (MethodInfo) 
-					((ArrayList) compiledProcedures[a.function])[1]);
+					((ArrayList) compiledProcedures[Key(a.function)])[1]);
 				doubleILGenerator.Emit(OpCodes.Call, 	(MethodInfo)
-					((ArrayList) compiledProcedures[a.function])[2]);
+					((ArrayList) compiledProcedures[Key(a.function)])[2]);
 			}
 			else
 				Console.WriteLine("Should do something smart here...");
@@ -229,7 +231,7 @@ namespace Meta
 		public override void EmitPrimitiveApplication(Application a, object e)
 		{				
 			//some primitives assume lhs first
-			PrimitiveCompileInfo pci = (PrimitiveCompileInfo) primitiveTable[a.function];
+			PrimitiveCompileInfo pci = (PrimitiveCompileInfo) primitiveTable[Key(a.function)];
 			if(pci.swapArgs)
 			{
 				for(int i = a.arguments.Length-1; i >= 0; i--)
@@ -282,8 +284,8 @@ namespace Meta
 			{
 				object key = globalEnu.Key;
 				object value = ((GlobalVariable) globalEnu.Value).value;
-				// Matches by reference to this exact lambda node; only the first global bound to
-				// it is registered.
+				// Matches by reference to this exact lambda node; every global bound to it is
+				// registered, since "<>" may hold the procedure too.
 				if(value != null && value.GetType() == typeof(InterpretedProcedure) &&
 					((InterpretedProcedure) value).sourceExpression == l)
 				{					
@@ -292,7 +294,6 @@ namespace Meta
 					methodDatas.Add(floatMethodBuilder);
 					methodDatas.Add(doubleMethodBuilder);
 					compiledProcedures.Add(globalEnu.Value, methodDatas);
-					break;
 				}
 			}
 			

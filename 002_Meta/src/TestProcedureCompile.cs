@@ -20,8 +20,11 @@ namespace Meta
 		/// </summary>
 		public override object Call(object proc)
 		{
+			// The cast comes first: a compiler made for something else would leave an unfinished
+			// type in its dynamic assembly, which later type searches trip over.
+			LambdaExpression source = ((InterpretedProcedure) proc).sourceExpression;
 			TestCompiler compiler = new TestCompiler();
-			((InterpretedProcedure) proc).sourceExpression.Compile(null, compiler);
+			source.Compile(null, compiler);
 			// Filled in by EmitLambda; if the source expression is not a lambda, the returned
 			// procedure has no type and Apply fails.
 			return compiler.compiledProcedure;
