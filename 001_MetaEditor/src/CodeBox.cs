@@ -50,7 +50,7 @@ public partial class CodeBox : RichTextBox {
   private Region currentTopLevelRegion;
   private bool reIndent = true;
   public bool undoEnabled;
-  private Timer unhighlightTimer;
+  private System.Windows.Forms.Timer unhighlightTimer;
   private Stack undoStack;
   private bool ModifiedSinceUndoMark = false;
   public bool autoStyleTitles = true;
@@ -112,8 +112,8 @@ public partial class CodeBox : RichTextBox {
   }
   
   private static void SaveDefaults() {
-    string filename = Environment.GetFolderPath(
-      Environment.SpecialFolder.ApplicationData)
+    string filename = System.Environment.GetFolderPath(
+      System.Environment.SpecialFolder.ApplicationData)
       + Path.DirectorySeparatorChar + "Meta" + Path.DirectorySeparatorChar
       + "EditorConfig";
     Color c = Editor.defaultBackgroundColor;
@@ -144,8 +144,8 @@ public partial class CodeBox : RichTextBox {
   
   private static void ReadDefaults() {
     try {
-      string filename = Environment.GetFolderPath(
-        Environment.SpecialFolder.ApplicationData)
+      string filename = System.Environment.GetFolderPath(
+        System.Environment.SpecialFolder.ApplicationData)
         + Path.DirectorySeparatorChar + "Meta" + Path.DirectorySeparatorChar
         + "EditorConfig";
       if (File.Exists(filename)) {
@@ -217,6 +217,15 @@ public partial class CodeBox : RichTextBox {
     // Several rules can share a final character; they are tried in the order they were defined,
     // and the first prefix match wins.
     newList.Add(new SubstitutionInfo(prefix, to));
+  }
+
+  /// <summary>
+  /// A matched bracket's highlight is taken away after a second.
+  /// </summary>
+  public CodeBox () {
+    unhighlightTimer = new System.Windows.Forms.Timer();
+    unhighlightTimer.Interval = 1000;
+    unhighlightTimer.Tick += new EventHandler(Unhighlight);
   }
 
   /// <summary>
@@ -611,9 +620,30 @@ public partial class CodeBox : RichTextBox {
   private int pastedCommandIndex = -1;
   public Region pastedCommandRegion;
 
+  /// <summary>
+  /// <c>PastePreviousCommand</c> is the mirror of PasteNextCommand: it starts at the last
+  ///   recorded command and stops at the first. It steps back two and lets PasteNextCommand step
+  ///   forward one and paste.
+  /// </summary>
+
+  public void PastePreviousCommand () {
+    if (pastedCommandIndex == 0 || Listener.previousCommands.Count == 0)
+      return;
+    if (pastedCommandIndex < 0) {
+      NoteUserSelection();
+      pastedCommandRegion = userSelection;
+      pastedCommandIndex = Listener.previousCommands.Count;
+    }
+    pastedCommandIndex -= 2;
+    PasteNextCommand();
+  }
+
   public void PasteNextCommand () {
     Unhighlight();
     NoteUserSelection();
+    // The first paste after a reset replaces the selection; later ones replace what it pasted.
+    if (pastedCommandIndex < 0)
+      pastedCommandRegion = userSelection;
     // PasteNextCommand stops at the last recorded command; further presses do nothing.
     if (pastedCommandIndex < Listener.previousCommands.Count - 1) {
       pastedCommandIndex++;

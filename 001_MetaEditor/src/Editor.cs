@@ -1375,6 +1375,23 @@ public partial class Editor : Form
 	EditSource(code.CurrentVariableExpression);
     }
 
+    /// <summary>
+    /// Opens the file an expression was read from and selects the definition it belongs to.
+    /// </summary>
+    public static void EditSource(Expression e) {
+	e = Expression.FindableExpression(e);
+	if (e == null) return;
+	Editor editor = FindEditor(System.IO.Path.GetFullPath(e.sourceFile));
+	System.Text.RegularExpressions.Match m = System.Text.RegularExpressions.Regex.Match(editor.code.Text,
+	    @"\[define\s+" + System.Text.RegularExpressions.Regex.Escape(e.definedIn) + @"[\s\]]");
+	if (m.Success) {
+	    editor.code.userSelection = editor.code.TopLevelExpressionRegion(m.Index + 1);
+	    editor.code.RestoreUserSelection();
+	    editor.code.ScrollToCaret();
+	}
+	editor.Activate();
+    }
+
     // Help menu item
     private void LangSpec_Click(object sender, System.EventArgs e) {
 	new HelpBrowser("Manual.htm").Show();

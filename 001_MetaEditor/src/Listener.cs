@@ -117,14 +117,14 @@ namespace Meta.Editor {
 
 			l.Out.WriteLine("Meta development environment, version {0}",Assembly.GetAssembly(typeof(Meta.TopLevel)).GetName().Version);
 			l.Out.WriteLine("Copyright © 2003 Sample Institute.");
-			l.Out.Write(TopLevel.promptString);
+			l.Out.Write(Meta.TopLevel.promptString);
 			l.Out.Flush();
 
 			Thread.CurrentThread.Name = "GUI Thread";
 
 			// The interpreter calls this when idle so the wait cursors set during evaluation turn
 			// back into text cursors.
-			TopLevel.idle += new Thunk(ResetCursors);
+			Meta.TopLevel.idle += new Thunk(ResetCursors);
 
 			System.Windows.Forms.Application.Run(l);
 		}
@@ -162,7 +162,7 @@ namespace Meta.Editor {
 			// it.
 			mainListener = this;
 			Show();
-			string[] args = Environment.GetCommandLineArgs();
+			string[] args = System.Environment.GetCommandLineArgs();
 			// Index zero is the program itself, so files start at one.
 			for (int i = 1; i < args.Length; i++)
 				(new Editor(args[i])).Show();
@@ -187,7 +187,7 @@ namespace Meta.Editor {
 		public void WriteInternal(string s) {
 			// Text whose second-to-last char is the prompt char ends with a new prompt, so it gets
 			// the pretty print pass with the window locked.
-			if (s.Length >= 2 && s[s.Length-2] == TopLevel.promptCarret) {
+			if (s.Length >= 2 && s[s.Length-2] == Meta.TopLevel.promptCarret) {
 				code.LockWindow();
 				code.AppendText(s);
 				code.PrettyPrintKluge();
