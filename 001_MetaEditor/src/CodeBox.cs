@@ -615,8 +615,10 @@ public partial class CodeBox : RichTextBox {
   public void ResetCommandPasting () {
     // -1 means the next PasteNextCommand starts with the first recorded command, index 0.
     pastedCommandIndex = -1;
+    commandPasted = false;
   }
 
+  private bool commandPasted = false;
   private int pastedCommandIndex = -1;
   public Region pastedCommandRegion;
 
@@ -629,11 +631,13 @@ public partial class CodeBox : RichTextBox {
   public void PastePreviousCommand () {
     if (pastedCommandIndex == 0 || Listener.previousCommands.Count == 0)
       return;
-    if (pastedCommandIndex < 0) {
-      NoteUserSelection();
-      pastedCommandRegion = userSelection;
+    if (pastedCommandIndex < 0)
       pastedCommandIndex = Listener.previousCommands.Count;
-    }
+    // Ctrl-Up has moved the caret to the start of the prompt line, and OnKeyUp has set
+    // userSelection past the prompt: the first paste goes there.
+    if (!commandPasted)
+      pastedCommandRegion = userSelection;
+    commandPasted = true;
     pastedCommandIndex -= 2;
     PasteNextCommand();
   }
@@ -642,8 +646,9 @@ public partial class CodeBox : RichTextBox {
     Unhighlight();
     NoteUserSelection();
     // The first paste after a reset replaces the selection; later ones replace what it pasted.
-    if (pastedCommandIndex < 0)
+    if (!commandPasted)
       pastedCommandRegion = userSelection;
+    commandPasted = true;
     // PasteNextCommand stops at the last recorded command; further presses do nothing.
     if (pastedCommandIndex < Listener.previousCommands.Count - 1) {
       pastedCommandIndex++;
@@ -1568,8 +1573,33 @@ public partial class CodeBox : RichTextBox {
       // Reading the RTF moves the real selection to r; callers restore the user selection
       // afterwards.
       SetRegion(r);
-      return this.SelectedRtf;
+      string rtf = PortableRtf(this.SelectedRtf);
+      // Mono ends the RTF of any selection with a paragraph mark, which pasting it back would
+      // add; it is dropped unless the region ends a line.
+      if (!RegionText(r).EndsWith("\n"))
+        rtf = System.Text.RegularExpressions.Regex.Replace(rtf, @"\\par\s*}\s*$", "}");
+      return rtf;
     }
+  }
+
+  /// <summary>
+  /// <c>PortableRtf</c> mends RTF from Mono's RichTextBox, which writes a character above
+  ///   U+00FF as \' and four hex digits that neither it nor RTFTextReader reads back: such a
+  ///   character becomes \uN? instead. A two-digit \' escape is at least 80, so one whose first
+  ///   digit is 0 to 7 is one of these.
+  /// </summary>
+
+  public static string PortableRtf (string rtf) {
+    return System.Text.RegularExpressions.Regex.Replace(rtf, @"\\'([0-7][0-9a-fA-F]{3})",
+      m => "\\u" + Convert.ToInt32(m.Groups[1].Value, 16) + "?");
+  }
+
+  /// <summary>
+  /// <c>SaveFile</c> saves the buffer as RTF that Mono and RTFTextReader read back.
+  /// </summary>
+
+  public new void SaveFile (string path, RichTextBoxStreamType fileType) {
+    File.WriteAllText(path, PortableRtf(Rtf));
   }
   
   /// <summary>

@@ -13,11 +13,16 @@ namespace Meta
         public RTFTextReader(TextReader rawReader)
         {
             raw = rawReader;
-            // Skip preamble
-            while (Read() != gotViewkind)
+            // Skip preamble: up to \viewkind, or the first \pard in a file without it, as Mono
+            // writes, or the end of the input.
+            int ch;
+            while ((ch = Read()) != gotViewkind && ch != -1)
             {
             }
+            inPreamble = false;
         }
+
+        bool inPreamble = true;
 
         /// <summary>
         /// Group braces are read but nothing is tracked for them, so formatting state is ignored.
@@ -112,7 +117,7 @@ namespace Meta
                                 ReadCommand(ch);
                                 if (CommandIs("u"))
                                     return commandArgument;
-                                if (CommandIs("viewkind"))
+                                if (CommandIs("viewkind") || (inPreamble && CommandIs("pard")))
                                     return gotViewkind;
                                 if (CommandIs("rdblquote"))
                                     return 8221;

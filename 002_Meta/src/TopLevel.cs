@@ -397,7 +397,9 @@ namespace Meta
                 Expression.currentSourceFile = pathTo;
                 StreamReader r = new StreamReader(pathTo);
                 object value = TopLevel.LoadStream(new TupleReader(new RTFTextReader(r)));
-                // Not restored when loading throws, and the reader is never closed.
+                // Neither restored nor closed when loading throws; an open reader keeps an editor
+                // from opening the file.
+                r.Close();
                 Expression.currentSourceFile = saveSourceName;
                 return value;
             }
