@@ -220,9 +220,11 @@ public partial class CodeBox : RichTextBox {
   }
 
   /// <summary>
-  /// A matched bracket's highlight is taken away after a second.
+  /// A box starts with the default styles, and a matched bracket's highlight is taken away after
+  /// a second.
   /// </summary>
   public CodeBox () {
+    styleTable = (Hashtable) defaultStyleTable.Clone();
     unhighlightTimer = new System.Windows.Forms.Timer();
     unhighlightTimer.Interval = 1000;
     unhighlightTimer.Tick += new EventHandler(Unhighlight);

@@ -15,7 +15,7 @@ namespace Meta {
 
 	InspectorBox realInspector;
 
-	public static Size defaultSize;
+	public static Size defaultSize = new Size(420, 400);
 
 	MainMenu mainMenu;
 	MenuItem inspectMenu, backMenuItem;
