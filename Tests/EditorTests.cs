@@ -31,7 +31,7 @@ public class EditorTests
     public void EditSource(Expression e) { Editor.EditSource(e); }
     }
 
-  class Transcript : SomewhatRichTextWriter
+  public class Transcript : SomewhatRichTextWriter
     {
     public StringWriter text = new StringWriter();
     public override System.Text.Encoding Encoding { get { return System.Text.Encoding.UTF8; } }

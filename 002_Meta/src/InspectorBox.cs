@@ -47,8 +47,12 @@ public class InspectorBox : ListBox
   public void UpdateRendering()
     { Show(currentObject); }
 
+  /// <summary>
+  /// CurrentObjectChanged is raised when the object shown changes, not for the first one.
+  /// </summary>
   void Show(object o)
     {
+    bool changed = showing;
     showing = true;
     currentObject = o;
     BeginUpdate();
@@ -58,7 +62,7 @@ public class InspectorBox : ListBox
     Form form = FindForm();
     if (form != null)
       form.Text = (o is IInspectable) ? ((IInspectable) o).InspectorName() : "Inspecting " + TupleWriter.SafeWriteToString(o, 50);
-    if (CurrentObjectChanged != null)
+    if (changed && CurrentObjectChanged != null)
       CurrentObjectChanged(this, o);
     }
 
