@@ -220,11 +220,13 @@ public partial class CodeBox : RichTextBox {
   }
 
   /// <summary>
-  /// A box starts with the default styles, and a matched bracket's highlight is taken away after
-  /// a second.
+  /// A box starts with the default styles and undo on, and a matched bracket's highlight is
+  /// taken away after a second.
   /// </summary>
   public CodeBox () {
     styleTable = (Hashtable) defaultStyleTable.Clone();
+    undoStack = new Stack();
+    undoEnabled = true;
     unhighlightTimer = new System.Windows.Forms.Timer();
     unhighlightTimer.Interval = 1000;
     unhighlightTimer.Tick += new EventHandler(Unhighlight);
@@ -1801,7 +1803,7 @@ public partial class CodeBox : RichTextBox {
       if (s.Length > 50000)   // Do this for Bug 402
         undoEnabled = false;
       else
-        undoStack.Push(new UndoRecord(userSelection, Rtf));
+        undoStack.Push(new UndoRecord(userSelection, PortableRtf(Rtf)));
     }
     // The mark is cleared even when no snapshot is taken, so a run of marks with no edits in
     // between pushes only one record.

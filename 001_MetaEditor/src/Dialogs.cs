@@ -77,6 +77,7 @@ namespace Meta.Editor {
 			prompt.Text = "Find names and documentation containing:";
 			Place(prompt, 15, 15, 330);
 			Place(keyword, 15, 45, 330);
+			ActiveControl = keyword;
 		}
 	}
 

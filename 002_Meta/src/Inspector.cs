@@ -43,8 +43,9 @@ namespace Meta {
 	public Inspector (object newObj, bool debugging) {
 	    InitializeComponent();
 	    Size = defaultSize;
-	    realInspector.Push(newObj);
+	    // Set before the first Push, whose CurrentObjectChanged shows the Debug menu when it can debug.
 	    this.debugging = debugging;
+	    realInspector.Push(newObj);
 	    if (debugging)
 		Meta.TopLevel.debugger = this;
 	}

@@ -47,12 +47,8 @@ public class InspectorBox : ListBox
   public void UpdateRendering()
     { Show(currentObject); }
 
-  /// <summary>
-  /// CurrentObjectChanged is raised when the object shown changes, not for the first one.
-  /// </summary>
   void Show(object o)
     {
-    bool changed = showing;
     showing = true;
     currentObject = o;
     BeginUpdate();
@@ -62,7 +58,7 @@ public class InspectorBox : ListBox
     Form form = FindForm();
     if (form != null)
       form.Text = (o is IInspectable) ? ((IInspectable) o).InspectorName() : "Inspecting " + TupleWriter.SafeWriteToString(o, 50);
-    if (changed && CurrentObjectChanged != null)
+    if (CurrentObjectChanged != null)
       CurrentObjectChanged(this, o);
     }
 
@@ -86,8 +82,6 @@ public class InspectorBox : ListBox
     else
       {
       rows.Add(new InspectorField("Type", o.GetType()));
-      if (o is Procedure && ((Procedure) o).Documentation != null)
-        rows.Add(new InspectorField("Documentation", ((Procedure) o).Documentation));
       BindingFlags flags = BindingFlags.Instance | BindingFlags.Public
         | (Inspector.showDetail ? BindingFlags.NonPublic | BindingFlags.Static : 0);
       foreach (FieldInfo f in o.GetType().GetFields(flags))
