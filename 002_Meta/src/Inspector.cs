@@ -184,6 +184,7 @@ namespace Meta {
 	    // This resets the wait cursor set by Step or Continue, and then reloads the view from the
 	    // current stack.
 	    Cursor = System.Windows.Forms.Cursors.Arrow;
+	    EvalStack.InvalidateRenderCache();
 	    realInspector.Restart(Meta.TopLevel.evalStack);
 	    Refresh();
 	}
