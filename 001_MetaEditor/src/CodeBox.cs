@@ -828,8 +828,11 @@ public partial class CodeBox : RichTextBox {
           MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
       } else if ((s = d.OpenFile()) != null) {
+        // The file is read whole and closed, so that an editor can open it while it loads.
+        string text = new StreamReader(s).ReadToEnd();
+        s.Close();
         TupleReader tr = new TupleReader(new RTFTextReader
-                          (new StreamReader(s)));
+                          (new StringReader(text)));
         Listener.mainListener.LoadStream(tr, d.FileName);
       } else
           MessageBox.Show("Can't open the file " + d.FileName, "Error",
