@@ -56,7 +56,7 @@ public class EditorTests
     TopLevel.gui = new SameThreadGui();
     TopLevel.gui.EditSource(Expression.FindableExpression(Parser.CheckBinding("target")));
     Editor opened = Editor.FindEditor(Path.GetFullPath(path));
-    Assert.Equal("[define target [y → [twice [× y y]]]]", opened.ActiveControl is CodeBox ? ((CodeBox) opened.ActiveControl).SelectedText : FindCode(opened).SelectedText);
+    Assert.Equal("[define target [y → [twice [× y y]]]]", FindCode(opened).SelectedText);
     }
 
   static CodeBox FindCode(Control c)
