@@ -42,8 +42,8 @@ public class CompilerTests
   [Fact]
   public void CompilingWhatIsNotAnInterpretedProcedureIsAnError()
     {
-    Assert.ThrowsAny<Exception>(() => Eval("[compile +]"));
-    Assert.ThrowsAny<Exception>(() => Eval("[compile 5]"));
+    Assert.Throws<InvalidCastException>(() => Eval("[compile +]"));
+    Assert.Throws<InvalidCastException>(() => Eval("[compile 5]"));
     }
   }
 }

@@ -67,6 +67,7 @@ public class DebuggerTests
     Eval("[define frobnicate \"Turns widgets into gadgets\" [x → x]]");
     ArrayList found = Apropos.GetApropos("WIDGETS into");
     Assert.Contains(found.Cast<GlobalVariable>(), v => v.name.name == "frobnicate");
+    Assert.Contains(Apropos.GetApropos("element").Cast<GlobalVariable>(), v => v.name.name == "list");
     }
   }
 }

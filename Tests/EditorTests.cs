@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Windows.Forms;
 using Meta;
@@ -94,6 +95,121 @@ public class EditorTests
     Assert.Equal("► [list 3]", code.Text.TrimEnd());
     code.Modified = false;
     editor.Close();
+    }
+
+  static MenuItem Item(Menu menu, string textStart)
+    {
+    foreach (MenuItem m in menu.MenuItems)
+      {
+      MenuItem found = m.Text.StartsWith(textStart) ? m : Item(m, textStart);
+      if (found != null) return found;
+      }
+    return null;
+    }
+
+  /// <summary>
+  /// Clicks a menu item and answers each modal window that opens with ask; gives those windows.
+  /// </summary>
+  static ArrayList WindowsOpenedBy(MenuItem item, Action<Form> ask = null)
+    {
+    ArrayList opened = new ArrayList();
+    System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer();
+    answer.Interval = 100;
+    answer.Tick += (sender, e) =>
+      {
+      foreach (Form f in new ArrayList(System.Windows.Forms.Application.OpenForms))
+        if (f.Modal && !opened.Contains(f))
+          {
+          opened.Add(f);
+          if (ask != null) ask(f);
+          f.DialogResult = DialogResult.Cancel;
+          }
+      };
+    answer.Start();
+    item.PerformClick();
+    answer.Stop();
+    return opened;
+    }
+
+  [Fact]
+  public void FontAboutAndSearchDialogsOpenFromTheMenus()
+    {
+    OpenEditor editor = new OpenEditor();
+    Assert.Single(WindowsOpenedBy(Item(editor.Menu, "Font ...")));
+    Assert.IsType<AboutDialog>(Assert.Single(WindowsOpenedBy(Item(editor.Menu, "&About"))));
+    string[] keywords = new string[2];
+    for (int i = 0; i < 2; i++)
+      WindowsOpenedBy(Item(editor.Menu, "Search ..."), f =>
+        {
+        AproposForm search = (AproposForm) f;
+        keywords[i] = search.keyword.Text + (search.ActiveControl == search.keyword ? "" : " not active");
+        search.keyword.Text = "widgets";
+        });
+    Assert.Equal(new[] { "", "" }, keywords);
+    editor.Close();
+    }
+
+  [Fact]
+  public void TypingThenUndoRestoresTheText()
+    {
+    OpenEditor editor = new OpenEditor();
+    editor.Code.Text = "[+ 1 2]";
+    // A space marks an undo point before it goes in.
+    editor.Code.MarkUndo();
+    editor.Code.AppendText(" zzz");
+    Item(editor.Menu, "Undo").PerformClick();
+    Assert.Equal("[+ 1 2]", editor.Code.Text);
+    editor.Code.Modified = false;
+    editor.Close();
+    }
+
+  [Fact]
+  public void KeyTypedWhileAnExpressionIsHighlightedKeepsIt()
+    {
+    OpenEditor editor = new OpenEditor();
+    CodeBox code = editor.Code;
+    code.Text = "[define f\n  [x → x]]";
+    code.Select(code.TextLength, 0);
+    code.NoteUserSelection();
+    code.HighlightRegion(code.ExpressionRegionBefore(code.TextLength), System.Drawing.Color.LawnGreen);
+    // A key first notes the user's selection and restores it, then its character goes in.
+    code.NoteUserSelection();
+    code.RestoreUserSelection();
+    code.SelectedText = "]";
+    Assert.Equal("[define f\n  [x → x]]]", code.Text);
+    code.Modified = false;
+    editor.Close();
+    }
+
+  [Fact]
+  public void ExecuteInAnEmptyEditorSaysThereIsNothingToExecute()
+    {
+    // Made without its constructor, which would open the test host's arguments as files.
+    Listener.mainListener = (Listener) System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(Listener));
+    OpenEditor editor = new OpenEditor();
+    Assert.Single(WindowsOpenedBy(Item(editor.Menu, "&Execute")));
+    Assert.Null(Listener.mainListener.evalThread);
+    editor.Close();
+    }
+
+  [Fact]
+  public void FindDefinitionOfANameThatStartsTheFile()
+    {
+    string path = Path.Combine(Path.GetTempPath(), "meta-first-definition.meta");
+    OpenEditor writer = new OpenEditor();
+    writer.Code.Text = "[define helper [x → [× 3 x]]]\n";
+    writer.Code.SaveFile(path, RichTextBoxStreamType.RichText);
+    writer.Code.Modified = false;
+    writer.Close();
+    Eval("[load \"" + path + "\"]");
+    OpenEditor user = new OpenEditor();
+    user.Code.Text = "[helper 2]";
+    user.Code.Select(3, 0);
+    user.Code.NoteUserSelection();
+    Item(user.Menu, "Find &Definition").PerformClick();
+    Assert.Equal("[define helper [x → [× 3 x]]]", FindCode(Editor.FindEditor(Path.GetFullPath(path))).SelectedText);
+    user.Code.Modified = false;
+    user.Close();
     }
 
   [Fact]

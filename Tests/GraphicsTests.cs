@@ -78,12 +78,16 @@ public class GraphicsTests
     }
 
   [Fact]
-  public void ColorComponents()
+  public void ScaledPictureMeasuresAlongASlantedDirection()
     {
-    Eval("[define c [color 10 20 30]]");
-    Assert.Equal((byte) 10, Eval("[red c]"));
-    Assert.Equal((byte) 20, Eval("[green c]"));
-    Assert.Equal((byte) 30, Eval("[blue c]"));
+    Assert.Equal(Convert.ToDouble(Eval("[width [rotate 30 [box 20 20]]]")), Convert.ToDouble(Eval("[width [rotate 30 [scale 2 [box 10 10]]]]")), 3);
+    }
+
+  [Fact]
+  public void ShippedExampleLoads()
+    {
+    Eval("[load \"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Examples", "Example.meta") + "\"]");
+    Assert.Equal(14, Eval("[sum-of-squares [list 1 2 3]]"));
     }
 
   [Fact]

@@ -14,7 +14,7 @@ public class LanguageTests
   /// Runs TopLevel's static constructor, which renames symbols such as → and binds the builtins,
   /// before anything is read or a library is initialized, as Main does by making the Listener first.
   /// </summary>
-  public static void Start()
+  internal static void Start()
     { System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TopLevel).TypeHandle); }
 
   static LanguageTests()
@@ -78,6 +78,24 @@ public class LanguageTests
     Assert.Throws<UndefinedVariableException>(() => Eval("undefined-thing"));
     Assert.Throws<SyntaxError>(() => Eval("[if 1]"));
     Assert.Throws<SyntaxError>(() => Eval("[1 2"));
+    }
+
+  static string SavedSource(string name, string rtfBody)
+    {
+    string path = Path.Combine(Path.GetTempPath(), name);
+    File.WriteAllText(path, "{\\rtf1\\ansi\\pard " + rtfBody + "}");
+    return path;
+    }
+
+  [Fact]
+  public void LoadReadsPastATrailingCommentAndLetsGoOfAFileThatFails()
+    {
+    string commented = SavedSource("meta-load-comment.meta", "[define loaded-value 5]\\par \\u171? the end \\u187?\\par ");
+    Assert.Equal(5, Eval("[load \"" + commented + "\"]"));
+    string failing = SavedSource("meta-load-fails.meta", "[define before-failure 1]\\par [no-such-procedure 2]\\par ");
+    Assert.Throws<UndefinedVariableException>(() => Eval("[load \"" + failing + "\"]"));
+    Assert.Null(Expression.currentSourceFile);
+    using (File.Open(failing, FileMode.Open, FileAccess.Write, FileShare.None)) {}
     }
 
   [Fact]

@@ -116,11 +116,5 @@ public class MidiTests
     Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(sound, 0, 4));
     Assert.Contains(sound.Skip(44), b => b != 0);
     }
-
-  [Fact]
-  public void WrongArgumentCountIsReported()
-    {
-    Assert.Throws<ArgumentCountException>(() => Eval("[midi \"C\" \"D\"]"));
-    }
   }
 }

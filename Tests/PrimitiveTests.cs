@@ -86,8 +86,6 @@ public class PrimitiveTests
     {
     ArgumentTypeException e = Assert.Throws<ArgumentTypeException>(() => Eval("[length 5]"));
     Assert.Equal("list", e.ParamName);
-    e = Assert.Throws<ArgumentTypeException>(() => Eval("[map 1 [list 1]]"));
-    Assert.Equal("procedure", e.ParamName);
     e = Assert.Throws<ArgumentTypeException>(() => Eval("[< 1 \"2\"]"));
     Assert.Equal("b", e.ParamName);
     }

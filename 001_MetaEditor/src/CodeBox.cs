@@ -220,15 +220,17 @@ public partial class CodeBox : RichTextBox {
   }
 
   /// <summary>
-  /// A box starts with the default styles and undo on, and a matched bracket's highlight is
-  /// taken away after a second.
+  /// A box starts with the default styles, its font dialog and undo on, notes its text changes,
+  /// and takes a matched bracket's highlight away after highlightPeriod.
   /// </summary>
   public CodeBox () {
     styleTable = (Hashtable) defaultStyleTable.Clone();
+    fontDialog = new FontDialog();
     undoStack = new Stack();
     undoEnabled = true;
+    TextChanged += new EventHandler(HandleTextChanged);
     unhighlightTimer = new System.Windows.Forms.Timer();
-    unhighlightTimer.Interval = 1000;
+    unhighlightTimer.Interval = highlightPeriod;
     unhighlightTimer.Tick += new EventHandler(Unhighlight);
   }
 
@@ -442,6 +444,7 @@ public partial class CodeBox : RichTextBox {
   protected override void OnMouseUp (MouseEventArgs e) {
     base.OnMouseUp (e);
     NoteUserSelection();
+    OnSelectionChanged(EventArgs.Empty);
     VerticalPositionChanged();
     RestoreUserSelection();
     MaybeHighlightExpression();
@@ -459,6 +462,8 @@ public partial class CodeBox : RichTextBox {
         UnlockWindow();
     else {
       NoteUserSelection();
+      // Selection listeners such as the arglist display ran before the move was noted.
+      OnSelectionChanged(EventArgs.Empty);
       Unhighlight();
       switch (e.KeyCode) {
         case Keys.Return: case Keys.Up: case Keys.Down:
@@ -1511,8 +1516,10 @@ public partial class CodeBox : RichTextBox {
   public void HighlightRegion (Region r, Color c) {
     highlightedRegion = r;
     // The highlight is shown as a selection. NoteUserSelection recognizes that selection and does
-    // not record it.
+    // not record it. Mono reads a selection's length back with each line break counted twice, so
+    // the length is taken as the box reports it.
     SetRegion(r);
+    highlightedRegion.length = SelectionLength;
     unhighlightTimer.Start();
   }
 
@@ -1806,7 +1813,10 @@ public partial class CodeBox : RichTextBox {
       if (s.Length > 50000)   // Do this for Bug 402
         undoEnabled = false;
       else
-        undoStack.Push(new UndoRecord(userSelection, PortableRtf(Rtf)));
+        // Mono's Rtf ends with one paragraph mark more than the text holds, which restoring would
+        // add as a line.
+        undoStack.Push(new UndoRecord(userSelection, System.Text.RegularExpressions.Regex.Replace(
+          PortableRtf(Rtf), @"\\par\s*}\s*$", "}")));
     }
     // The mark is cleared even when no snapshot is taken, so a run of marks with no edits in
     // between pushes only one record.

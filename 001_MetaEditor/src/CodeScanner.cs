@@ -568,11 +568,13 @@ namespace Meta.Editor {
 		public int SkipBackwardToWordSeparator() {
 			char ch, lastCh;
 			do {
-				if (AtBeginningOfBuffer) break;
+				// The start of the buffer is reached with no separator before it.
+				if (AtBeginningOfBuffer) return -1;
 				lastCh = Backward(); 
 				ch = lastCh;
 			} while (!Char.IsWhiteSpace(lastCh) && (("[](){}".IndexOf(ch) < 0) &&!Char.IsSeparator(ch)));
-			if (AtEndOfBuffer || AtBeginningOfBuffer) return -1;
+			// A separator was found, which may be the buffer's first character.
+			if (AtEndOfBuffer) return -1;
 			Forward();
 			return charIndex;
 		}

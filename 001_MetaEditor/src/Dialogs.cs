@@ -77,7 +77,17 @@ namespace Meta.Editor {
 			prompt.Text = "Find names and documentation containing:";
 			Place(prompt, 15, 15, 330);
 			Place(keyword, 15, 45, 330);
-			ActiveControl = keyword;
+		}
+
+		/// <summary>
+		/// The one form is shown for every search: each time, the box starts empty and has the focus.
+		/// </summary>
+		protected override void OnVisibleChanged(EventArgs e) {
+			base.OnVisibleChanged(e);
+			if (Visible) {
+				keyword.Text = "";
+				ActiveControl = keyword;
+			}
 		}
 	}
 

@@ -134,6 +134,7 @@ public partial class Editor : Form
 					   Installation.HelpFilePath("Meta language.htm")));
 	HelpMenu.MenuItems.Add(new HelpMenuItem("Introduction for Scheme programmers",
 					   Installation.HelpFilePath("Meta for Scheme programmers.htm")));
+	HelpMenu.MenuItems.Add(new MenuItem("&About Meta", new EventHandler(About_Click)));
 	// Each of these menu items toggles a static boolean, named by class and field, on the given
 	// submenu.
 	new StaticFlagMenuItem(editorSubmenu, "Switch to interaction window on eval",
@@ -285,7 +286,9 @@ public partial class Editor : Form
 	      }
 	      fs.Close();
 	      // The file is loaded by saveFileName, which the FileName setter above has already turned
-	      // into a full path.
+	      // into a full path. Mono's RichTextBox drops the formatting it holds when its window is
+	      // made, so the window is made first.
+	      code.Handle.ToInt32();
 	      code.LoadFile(saveFileName, RichTextBoxStreamType.RichText);
 	  } catch (Exception e) {
 	      MessageBox.Show("An exception ocurred while trying to read the file.  Are you sure it's a Meta file?",
@@ -1385,7 +1388,9 @@ public partial class Editor : Form
 	System.Text.RegularExpressions.Match m = System.Text.RegularExpressions.Regex.Match(editor.code.Text,
 	    @"\[define\s+" + System.Text.RegularExpressions.Regex.Escape(e.definedIn) + @"[\s\]]");
 	if (m.Success) {
-	    editor.code.userSelection = editor.code.TopLevelExpressionRegion(m.Index + 1);
+	    // The position is the separator after the name: just after a "[" at the very start of a
+	    // file the region found is empty.
+	    editor.code.userSelection = editor.code.TopLevelExpressionRegion(m.Index + m.Length - 1);
 	    editor.code.RestoreUserSelection();
 	    editor.code.ScrollToCaret();
 	}

@@ -226,7 +226,8 @@ namespace Meta.Editor {
 		/// nearly all Watchables to their results.</param> 
 		public void EvalString(string command, bool stepMode, bool inspectMode) 
 		{ 
-			if (command == "") 
+			// Commands come with a space added, so an empty one is blank.
+			if (command.Trim() == "") 
 				MessageBox.Show("There is no expression to execute."); 
 			else if (IsRunning) 
 				MessageBox.Show("The system is already running a previous command.", 

@@ -42,6 +42,8 @@ namespace Meta {
 	/// </summary>
 	public Inspector (object newObj, bool debugging) {
 	    InitializeComponent();
+	    // Scaling to the font would grow the remembered size again with each new window.
+	    AutoScale = false;
 	    Size = defaultSize;
 	    // Set before the first Push, whose CurrentObjectChanged shows the Debug menu when it can debug.
 	    this.debugging = debugging;

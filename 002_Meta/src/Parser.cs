@@ -30,7 +30,12 @@ public class Parser
     }
 
   public static void DefineB(string name, object value)
-    { GetGlobal(Symbol.Intern(name)).SetValueB(value, null); }
+    {
+    GlobalVariable v = GetGlobal(Symbol.Intern(name));
+    v.SetValueB(value, null);
+    Procedure p = value as Procedure;
+    if (v.documentation == null && p != null && p.Documentation != null) v.documentation = p.Documentation;
+    }
 
   public static void DefineWithDoc(string name, object value, string doc)
     {

@@ -32,8 +32,8 @@ namespace Meta
 			/// </summary>
 			public bool needFix; //some instructions (<, >, =) expect ints, we correct that
 			/// <summary>
-			/// swapArgs: &lt;= is emitted as cgt and &gt;= as clt on reversed operands, so (&lt;= a
-			/// b) becomes b &gt; a.
+			/// swapArgs: the operands are compiled last first; none of the primitives registered
+			/// below asks for it, since &lt;= and &gt;= are emitted as the negated cgt and clt.
 			/// </summary>
 			public bool swapArgs; //clt and cgt are flipped, we correct that			
 

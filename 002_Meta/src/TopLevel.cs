@@ -350,15 +350,14 @@ namespace Meta
 		public static object LoadStream(TupleReader r)
 		{
 			object lastvalue = null;
-			// Unlike the error-trapping loader, only whitespace is skipped here, not comments.
-			r.SwallowWhitespace();
+			r.SwallowWhitespaceAndComments();
 			Expression commandx;
 			while (!r.IsAtEof())
 			{
 				object command = r.ReadTuple();
 				commandx = parser.Parse(command, parser).Simplify(null);
 				lastvalue = commandx.Eval(null);
-				r.SwallowWhitespace();
+				r.SwallowWhitespaceAndComments();
 			}
 			// Gives null for a file with no forms.
 			return lastvalue;
@@ -396,12 +395,16 @@ namespace Meta
                         : Path.Combine(Path.GetDirectoryName(saveSourceName), path);
                 Expression.currentSourceFile = pathTo;
                 StreamReader r = new StreamReader(pathTo);
-                object value = TopLevel.LoadStream(new TupleReader(new RTFTextReader(r)));
-                // Neither restored nor closed when loading throws; an open reader keeps an editor
-                // from opening the file.
-                r.Close();
-                Expression.currentSourceFile = saveSourceName;
-                return value;
+                try
+                {
+                    return TopLevel.LoadStream(new TupleReader(new RTFTextReader(r)));
+                }
+                finally
+                {
+                    // Also when loading throws: an open reader keeps an editor from opening the file.
+                    r.Close();
+                    Expression.currentSourceFile = saveSourceName;
+                }
             }
         }
 	}

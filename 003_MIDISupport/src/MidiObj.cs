@@ -74,14 +74,16 @@ namespace MIDISupport
 		}
 	/// <summary>
 	/// Hands the notes, saved as a MIDI file, to the player the "MidiPlayer" setting names (a
-	/// command that gets the file's path last), timidity by default, and waits for it.
+	/// command run in the file's folder that gets the file's name last), timidity by default,
+	/// and waits for it.
 	/// </summary>
 		public void Play()
 		{
 			string path = Path.Combine(Path.GetTempPath(), "meta-play.mid");
 			new MidiObj(this).Save(path);
 			string[] player = (ConfigurationManager.AppSettings["MidiPlayer"] ?? "timidity -Ow").Split(new char[] {' '}, 2);
-			ProcessStartInfo start = new ProcessStartInfo(player[0], (player.Length > 1 ? player[1] + " " : "") + "\"" + path + "\"");
+			ProcessStartInfo start = new ProcessStartInfo(player[0], (player.Length > 1 ? player[1] + " " : "") + "\"" + Path.GetFileName(path) + "\"");
+			start.WorkingDirectory = Path.GetDirectoryName(path);
 			start.UseShellExecute = false;
 			Process.Start(start).WaitForExit();
 		}

@@ -18,7 +18,7 @@ namespace MIDISupport
 				object[] arglist=new object[
 					1
 					];
-				// The one argument must be a MidiObj; Play does nothing.
+				// The one argument must be a MidiObj; Play hands it to the MIDI player.
 				arglist[0]=Symbol.Intern("midi");
 				return arglist;}
 		}

@@ -145,13 +145,9 @@ namespace New2D
 
 	public override Interval Measure(PointF dir)
 	{
-	    Interval interval = base.Measure(dir);
-	    // The factor is dir·(xScale, yScale); for dir (1,0) with scales (2,3) it is 2, so an
-	    // extent of 1..4 becomes 2..8.
-	    float mag = Interval.Project(dir, new PointF(this.xScale, this.yScale));
-	    // A negative factor leaves min above max, so the interval comes out reversed.
-	    return new Interval((float) (interval.min * mag),
-				(float) (interval.max * mag));
+	    // A point p of the children lies at (xScale·p.X, yScale·p.Y), whose projection onto dir is
+	    // p's projection onto (xScale·dir.X, yScale·dir.Y); this holds for every direction.
+	    return base.Measure(new PointF(this.xScale * dir.X, this.yScale * dir.Y));
 	}
 
 	public override void Render(Graphics g, Pen p, Brush b) {
