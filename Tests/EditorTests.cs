@@ -21,6 +21,7 @@ public class EditorTests
     {
     public CodeBox Code { get { return code; } }
     public OpenEditor() { Show(); }
+    public OpenEditor(string path) : base(path) { Show(); }
     }
 
   /// <summary>
@@ -43,16 +44,24 @@ public class EditorTests
     public override System.Drawing.Color GetBackColor() { return System.Drawing.Color.White; }
     }
 
-  [Fact]
-  public void SavedFileLoadsBackAndEditSourceSelectsTheDefinition()
+  /// <summary>
+  /// Saves text as an editor does, in a file of the temporary folder.
+  /// </summary>
+  static string SavedFile(string name, string text)
     {
-    string path = Path.Combine(Path.GetTempPath(), "meta-editor-test.meta");
+    string path = Path.Combine(Path.GetTempPath(), name);
     OpenEditor writer = new OpenEditor();
-    writer.Code.Text = "« doubles and squares »\n[define twice [x → [× 2 x]]]\n\n[define target [y → [twice [× y y]]]]\n";
+    writer.Code.Text = text;
     writer.Code.SaveFile(path, RichTextBoxStreamType.RichText);
     writer.Code.Modified = false;
     writer.Close();
+    return path;
+    }
 
+  [Fact]
+  public void SavedFileLoadsBackAndEditSourceSelectsTheDefinition()
+    {
+    string path = SavedFile("meta-editor-test.meta", "« doubles and squares »\n[define twice [x → [× 2 x]]]\n\n[define target [y → [twice [× y y]]]]\n");
     Assert.Equal(18, Eval("[begin [load \"" + path + "\"] [target 3]]"));
     TopLevel.gui = new SameThreadGui();
     TopLevel.gui.EditSource(Expression.FindableExpression(Parser.CheckBinding("target")));
@@ -150,15 +159,13 @@ public class EditorTests
     }
 
   [Fact]
-  public void TypingThenUndoRestoresTheText()
+  public void TypingInAnOpenedFileThenUndoRestoresTheText()
     {
-    OpenEditor editor = new OpenEditor();
-    editor.Code.Text = "[+ 1 2]";
-    // A space marks an undo point before it goes in.
-    editor.Code.MarkUndo();
+    OpenEditor editor = new OpenEditor(SavedFile("meta-undo-test.meta", "[+ 1 2]"));
+    string opened = editor.Code.Text;
     editor.Code.AppendText(" zzz");
     Item(editor.Menu, "Undo").PerformClick();
-    Assert.Equal("[+ 1 2]", editor.Code.Text);
+    Assert.Equal(opened, editor.Code.Text);
     editor.Code.Modified = false;
     editor.Close();
     }
@@ -195,12 +202,7 @@ public class EditorTests
   [Fact]
   public void FindDefinitionOfANameThatStartsTheFile()
     {
-    string path = Path.Combine(Path.GetTempPath(), "meta-first-definition.meta");
-    OpenEditor writer = new OpenEditor();
-    writer.Code.Text = "[define helper [x → [× 3 x]]]\n";
-    writer.Code.SaveFile(path, RichTextBoxStreamType.RichText);
-    writer.Code.Modified = false;
-    writer.Close();
+    string path = SavedFile("meta-first-definition.meta", "[define helper [x → [× 3 x]]]\n");
     Eval("[load \"" + path + "\"]");
     OpenEditor user = new OpenEditor();
     user.Code.Text = "[helper 2]";

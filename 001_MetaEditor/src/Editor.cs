@@ -290,6 +290,8 @@ public partial class Editor : Form
 	      // made, so the window is made first.
 	      code.Handle.ToInt32();
 	      code.LoadFile(saveFileName, RichTextBoxStreamType.RichText);
+	      // Mono's LoadFile raises no TextChanged, so the loaded text would get no undo snapshot.
+	      code.HandleTextChanged(null, null);
 	  } catch (Exception e) {
 	      MessageBox.Show("An exception ocurred while trying to read the file.  Are you sure it's a Meta file?",
     		      "Error opening file",
