@@ -47,7 +47,7 @@ public class EditorTests
   /// <summary>
   /// Saves text as an editor does, in a file of the temporary folder.
   /// </summary>
-  static string SavedFile(string name, string text)
+  internal static string SavedFile(string name, string text)
     {
     string path = Path.Combine(Path.GetTempPath(), name);
     OpenEditor writer = new OpenEditor();

@@ -80,19 +80,12 @@ public class LanguageTests
     Assert.Throws<SyntaxError>(() => Eval("[1 2"));
     }
 
-  static string SavedSource(string name, string rtfBody)
-    {
-    string path = Path.Combine(Path.GetTempPath(), name);
-    File.WriteAllText(path, "{\\rtf1\\ansi\\pard " + rtfBody + "}");
-    return path;
-    }
-
   [Fact]
   public void LoadReadsPastATrailingCommentAndLetsGoOfAFileThatFails()
     {
-    string commented = SavedSource("meta-load-comment.meta", "[define loaded-value 5]\\par \\u171? the end \\u187?\\par ");
+    string commented = EditorTests.SavedFile("meta-load-comment.meta", "[define loaded-value 5]\n« the end »");
     Assert.Equal(5, Eval("[load \"" + commented + "\"]"));
-    string failing = SavedSource("meta-load-fails.meta", "[define before-failure 1]\\par [no-such-procedure 2]\\par ");
+    string failing = EditorTests.SavedFile("meta-load-fails.meta", "[define before-failure 1]\n[no-such-procedure 2]");
     Assert.Throws<UndefinedVariableException>(() => Eval("[load \"" + failing + "\"]"));
     Assert.Null(Expression.currentSourceFile);
     using (File.Open(failing, FileMode.Open, FileAccess.Write, FileShare.None)) {}
