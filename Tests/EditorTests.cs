@@ -199,19 +199,52 @@ public class EditorTests
     editor.Close();
     }
 
+  /// <summary>
+  /// Loads a saved file, then asks Find Definition with the caret at a position of a command; gives
+  /// what the file's editor selects.
+  /// </summary>
+  static string FoundDefinition(string name, string file, string command, int caret)
+    {
+    string path = SavedFile(name, file);
+    Eval("[load \"" + path + "\"]");
+    OpenEditor user = new OpenEditor();
+    user.Code.Text = command;
+    user.Code.Select(caret, 0);
+    user.Code.NoteUserSelection();
+    Item(user.Menu, "Find &Definition").PerformClick();
+    user.Code.Modified = false;
+    user.Close();
+    return FindCode(Editor.FindEditor(Path.GetFullPath(path))).SelectedText;
+    }
+
   [Fact]
   public void FindDefinitionOfANameThatStartsTheFile()
     {
-    string path = SavedFile("meta-first-definition.meta", "[define helper [x → [× 3 x]]]\n");
-    Eval("[load \"" + path + "\"]");
-    OpenEditor user = new OpenEditor();
-    user.Code.Text = "[helper 2]";
-    user.Code.Select(3, 0);
-    user.Code.NoteUserSelection();
-    Item(user.Menu, "Find &Definition").PerformClick();
-    Assert.Equal("[define helper [x → [× 3 x]]]", FindCode(Editor.FindEditor(Path.GetFullPath(path))).SelectedText);
-    user.Code.Modified = false;
-    user.Close();
+    Assert.Equal("[define helper [x → [× 3 x]]]",
+      FoundDefinition("meta-first-definition.meta", "[define helper [x → [× 3 x]]]\n", "[helper 2]", 3));
+    }
+
+  [Fact]
+  public void FindDefinitionOfAOneLetterName()
+    {
+    Assert.Equal("[define t [x → [× 3 x]]]",
+      FoundDefinition("meta-one-letter.meta", "« triples »\n[define t [x → [× 3 x]]]\n", "[t 2]", 1));
+    }
+
+  [Fact]
+  public void ExecuteRightAfterTheFirstBracketSendsTheFirstExpression()
+    {
+    // A listener still busy with a command: the new one is recorded, then refused with a message.
+    Listener.mainListener = (Listener) System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(Listener));
+    Listener.mainListener.evalThread = System.Threading.Thread.CurrentThread;
+    OpenEditor editor = new OpenEditor();
+    editor.Code.Text = "[+ 40 2]\n[* 6 7 10]";
+    editor.Code.Select(1, 0);
+    Assert.Single(WindowsOpenedBy(Item(editor.Menu, "&Execute")));
+    Assert.Equal("[+ 40 2]".Length, Listener.previousCommandLengths[Listener.previousCommandLengths.Count - 1]);
+    Listener.mainListener.evalThread = null;
+    editor.Code.Modified = false;
+    editor.Close();
     }
 
   [Fact]

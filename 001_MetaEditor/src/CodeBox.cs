@@ -1208,7 +1208,7 @@ public partial class CodeBox : RichTextBox {
     int end = CurrentWordEnd(cs2);
     // CurrentWordEnd returns the index of the last character, so one is added to get the length.
     // When no word is found, the empty region (0, 0) is returned.
-    if (start < end)
+    if (start <= end)
       return new Region(start, end - start + 1);
     else
       return new Region(0, 0);

@@ -381,8 +381,11 @@ namespace Meta.Editor {
 		/// </summary>
 		public int SkipBackwardWhiteSpace() {
 			do {
-				while (!AtBeginningOfBuffer && Char.IsWhiteSpace(Backward()));
-				if (!AtBeginningOfBuffer) Forward();
+				char c = ' ';
+				while (!AtBeginningOfBuffer && Char.IsWhiteSpace(c = Backward()));
+				// A char that is not white space, even the buffer's first, stops the scan and is
+				// stepped back onto.
+				if (!Char.IsWhiteSpace(c)) Forward();
 				// A double angle quoted section counts as white space and is skipped whole, and
 				// the loop repeats for white space before it.
 				if (CurrentChar == closeDoubleAngleBracket)

@@ -1390,9 +1390,7 @@ public partial class Editor : Form
 	System.Text.RegularExpressions.Match m = System.Text.RegularExpressions.Regex.Match(editor.code.Text,
 	    @"\[define\s+" + System.Text.RegularExpressions.Regex.Escape(e.definedIn) + @"[\s\]]");
 	if (m.Success) {
-	    // The position is the separator after the name: just after a "[" at the very start of a
-	    // file the region found is empty.
-	    editor.code.userSelection = editor.code.TopLevelExpressionRegion(m.Index + m.Length - 1);
+	    editor.code.userSelection = editor.code.TopLevelExpressionRegion(m.Index + 1);
 	    editor.code.RestoreUserSelection();
 	    editor.code.ScrollToCaret();
 	}
