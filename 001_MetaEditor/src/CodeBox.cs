@@ -1588,12 +1588,18 @@ public partial class CodeBox : RichTextBox {
       // afterwards.
       SetRegion(r);
       string rtf = PortableRtf(this.SelectedRtf);
-      // Mono ends the RTF of any selection with a paragraph mark, which pasting it back would
-      // add; it is dropped unless the region ends a line.
-      if (!RegionText(r).EndsWith("\n"))
-        rtf = System.Text.RegularExpressions.Regex.Replace(rtf, @"\\par\s*}\s*$", "}");
-      return rtf;
+      // The final paragraph mark belongs to the region only when the region ends a line.
+      return RegionText(r).EndsWith("\n") ? rtf : WithoutFinalParagraph(rtf);
     }
+  }
+
+  /// <summary>
+  /// <c>WithoutFinalParagraph</c> drops the paragraph mark that ends any RTF from Mono's
+  ///   RichTextBox, one more than its text holds, which pasting or restoring would add as a line.
+  /// </summary>
+
+  static string WithoutFinalParagraph (string rtf) {
+    return System.Text.RegularExpressions.Regex.Replace(rtf, @"\\par\s*}\s*$", "}");
   }
 
   /// <summary>
@@ -1813,10 +1819,7 @@ public partial class CodeBox : RichTextBox {
       if (s.Length > 50000)   // Do this for Bug 402
         undoEnabled = false;
       else
-        // Mono's Rtf ends with one paragraph mark more than the text holds, which restoring would
-        // add as a line.
-        undoStack.Push(new UndoRecord(userSelection, System.Text.RegularExpressions.Regex.Replace(
-          PortableRtf(Rtf), @"\\par\s*}\s*$", "}")));
+        undoStack.Push(new UndoRecord(userSelection, WithoutFinalParagraph(PortableRtf(s))));
     }
     // The mark is cleared even when no snapshot is taken, so a run of marks with no edits in
     // between pushes only one record.

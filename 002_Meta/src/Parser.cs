@@ -34,7 +34,7 @@ public class Parser
     GlobalVariable v = GetGlobal(Symbol.Intern(name));
     v.SetValueB(value, null);
     Procedure p = value as Procedure;
-    if (v.documentation == null && p != null && p.Documentation != null) v.documentation = p.Documentation;
+    if (v.documentation == null && p != null) v.documentation = p.Documentation;
     }
 
   public static void DefineWithDoc(string name, object value, string doc)
