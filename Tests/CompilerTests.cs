@@ -20,6 +20,9 @@ public class CompilerTests
     Eval("[define csq [compile sq]]");
     Assert.Equal(25, Eval("[csq 5]"));
     Assert.Equal(2.25, Eval("[csq 1.5]"));
+    Eval("[define both [x → [+ x 1] [× x 2]]]");
+    Eval("[define cboth [compile both]]");
+    Assert.Equal(6, Eval("[cboth 3]"));
     }
 
   [Fact]

@@ -92,6 +92,10 @@ public class EditorTests
       Listener.previousCommands.Add(code.RegionRTF(r));
       Listener.previousCommandLengths.Add(r.length);
       }
+    // Execute across a prompt is refused with a message and records nothing.
+    code.Text = "► [+ 1 2]\n3\n\n► ";
+    code.Select(code.TextLength, 0);
+    Assert.Single(WindowsOpenedBy(Item(editor.Menu, "&Execute")));
     code.Text = "► ";
     code.Select(2, 0);
     code.NoteUserSelection();
@@ -245,6 +249,29 @@ public class EditorTests
     Listener.mainListener.evalThread = null;
     editor.Code.Modified = false;
     editor.Close();
+    }
+
+  [Fact]
+  public void TypedSubstitutionLeavesTheCaretAfterItsSymbol()
+    {
+    OpenEditor editor = new OpenEditor();
+    editor.Code.Text = "[list sqr 7]";
+    editor.Code.Select(9, 0);
+    typeof(Control).GetMethod("OnKeyPress", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+      .Invoke(editor.Code, new object[] { new KeyPressEventArgs('t') });
+    Assert.Equal("[list √ 7]", editor.Code.Text);
+    Assert.Equal(7, editor.Code.SelectionStart);
+    editor.Code.Modified = false;
+    editor.Close();
+    }
+
+  [Fact]
+  public void ExecuteAllReadsATextThatEndsInAName()
+    {
+    Transcript output = new Transcript();
+    new TopLevel(output, new SameThreadGui()).LoadStreamWithErrorTrapping(
+      new TupleReader(new StringReader("[define last-name 4]\nlast-name")), "all");
+    Assert.DoesNotContain("Error", output.text.ToString());
     }
 
   [Fact]

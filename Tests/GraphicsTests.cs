@@ -84,6 +84,13 @@ public class GraphicsTests
     }
 
   [Fact]
+  public void ValueNoiseRepeatsAlsoAtNegativeCoordinates()
+    {
+    Eval("[using \"New2D\"]");
+    Assert.Equal(Eval("[Noise.Noise2D [point 251.5 2.25]]"), Eval("[Noise.Noise2D [point -3.5 2.25]]"));
+    }
+
+  [Fact]
   public void ShippedExampleLoads()
     {
     Eval("[load \"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Examples", "Example.meta") + "\"]");

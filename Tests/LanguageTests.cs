@@ -85,6 +85,8 @@ public class LanguageTests
     {
     string commented = EditorTests.SavedFile("meta-load-comment.meta", "[define loaded-value 5]\n« the end »");
     Assert.Equal(5, Eval("[load \"" + commented + "\"]"));
+    string slashed = EditorTests.SavedFile("meta-load-backslash.meta", "[define slashed \"a\\\\b\"]");
+    Assert.Equal("a\\b", Eval("[begin [load \"" + slashed + "\"] slashed]"));
     string failing = EditorTests.SavedFile("meta-load-fails.meta", "[define before-failure 1]\n[no-such-procedure 2]");
     Assert.Throws<UndefinedVariableException>(() => Eval("[load \"" + failing + "\"]"));
     Assert.Null(Expression.currentSourceFile);
@@ -95,6 +97,7 @@ public class LanguageTests
   public void PrinterWritesWhatTheReaderReads()
     {
     Assert.Equal("[1 \"a\" b]", Print(Eval("[quote [1 \"a\" b]]")));
+    Assert.Equal("[1 2]", Print(Eval("[quote [1 « one » 2 « two »]]")));
     Assert.Equal("[true false null 2.5]", Print(new object[] { true, false, null, 2.5 }));
     StringWriter w = new StringWriter();
     int max = 5;

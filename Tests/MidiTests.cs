@@ -71,6 +71,8 @@ public class MidiTests
     Assert.Equal(new[] { 64, 128, 192 }, events.Where(e => e.Item2 == 0x80).Select(e => e.Item1).ToArray());
     Assert.Equal(new byte[] { 60, 62, 64 }, events.Where(e => e.Item2 == 0x90).Select(e => e.Item3[0]).ToArray());
     Assert.Equal(0xFF2F, events.Last().Item2);
+    // Empty words and words that are no notes add nothing.
+    Assert.Equal(new[] { 0, 64 }, NoteOnTimes(Events(Saved("[midi \"C  xyz x D \"]", "words"))));
     }
 
   [Fact]
@@ -91,11 +93,12 @@ public class MidiTests
     }
 
   [Fact]
-  public void TempoWordWritesATempoEvent()
+  public void TempoAndInstrumentWordsWriteTheirEvents()
     {
     var tempo = Events(Saved("[midi \"C tempo 80 D\"]", "tempo")).Single(e => e.Item2 == 0xFF51);
     Assert.Equal(750000, BigEndian(tempo.Item3, 0, 3));
     Assert.Equal(64, tempo.Item1);
+    Assert.Equal(32, Events(Saved("[midi \"Instr Acoustic Bass\"]", "bass")).Single(e => e.Item2 == 0xC0).Item3[0]);
     }
 
   [Fact]
@@ -104,6 +107,27 @@ public class MidiTests
     Assert.Equal(new[] { 0, 64, 128, 192 }, NoteOnTimes(Events(Saved("[[midi \"C D\"].Repeat 2]", "repeat"))));
     var instrument = Events(Saved("[[midi \"C\"].Instr \"Clarinet\"]", "instr")).Single(e => e.Item2 == 0xC0);
     Assert.Equal(71, instrument.Item3[0]);
+    // At 60 beats a minute of 64 ticks, the second note starts a second after the first.
+    var slower = Events(Saved("[[midi \"C D\"].SetTempo 60]", "settempo"));
+    var tempo = slower.FirstOrDefault(e => e.Item2 == 0xFF51);
+    Assert.Equal(1000000, NoteOnTimes(slower)[1] * (tempo == null ? 500000 : BigEndian(tempo.Item3, 0, 3)) / 64);
+    // A changed copy leaves the original as it was, and Clean keeps the meta events.
+    Eval("[define original [midi \"tempo 80 C\"]]");
+    Eval("[original.ChangeTempoByFactor 2]");
+    Eval("[original.Clean]");
+    var kept = Events(Saved("original", "original"));
+    Assert.Equal(750000, BigEndian(kept.Single(e => e.Item2 == 0xFF51).Item3, 0, 3));
+    Assert.Equal(0xFF2F, kept.Last().Item2);
+    }
+
+  [Fact]
+  public void NoteCompositionCompilesToAMidiFile()
+    {
+    Type note = typeof(MidiSupport).Assembly.GetType("MIDISupport.Note");
+    object compiler = Activator.CreateInstance(note);
+    object notes = note.GetMethod("Compose").Invoke(compiler, new object[] { "C  Horn D " });
+    note.GetMethod("CompileToMidi").Invoke(compiler, new object[] { notes, TempFile("note") });
+    Assert.Equal(new[] { 0, 64 }, NoteOnTimes(Events(File.ReadAllBytes(TempFile("note")))));
     }
 
   [Fact]

@@ -143,13 +143,14 @@ public partial class CodeBox : RichTextBox {
   }
   
   private static void ReadDefaults() {
+    StreamReader file = null;
     try {
       string filename = System.Environment.GetFolderPath(
         System.Environment.SpecialFolder.ApplicationData)
         + Path.DirectorySeparatorChar + "Meta" + Path.DirectorySeparatorChar
         + "EditorConfig";
       if (File.Exists(filename)) {
-        StreamReader file = new StreamReader(filename);
+        file = new StreamReader(filename);
         TupleReader tr = new TupleReader(file);
         object[] config = (object[]) tr.ReadTuple();
         // Any error while reading shows a message. Entries read before the error stay applied.
@@ -176,11 +177,14 @@ public partial class CodeBox : RichTextBox {
               = Color.FromArgb(255, (int) data[1], (int) data[2],
                 (int) data[3]);
         }
-        file.Close();
       }
     }
     catch (Exception e) {
       MessageBox.Show("Error reading editor configuration file", e.Message);
+    }
+    finally {
+      if (file != null)
+        file.Close();
     }
   }
 
@@ -426,7 +430,7 @@ public partial class CodeBox : RichTextBox {
     if (e.KeyCode == Keys.LControlKey || e.KeyCode == Keys.RControlKey
       || e.KeyCode == Keys.ControlKey || e.KeyCode == Keys.ShiftKey
       || e.KeyCode == Keys.LShiftKey || e.KeyCode == Keys.LShiftKey
-      || e.KeyCode == Keys.Alt)
+      || e.KeyCode == Keys.Menu)
         return;
     // Drawing stays locked from key down until OnKeyPress or OnKeyUp calls UnlockWindow. This
     // hides the selection moves that the Region helpers make while editing.
@@ -778,7 +782,7 @@ public partial class CodeBox : RichTextBox {
     // The caret is collapsed to a point, so the whole top-level expression around it is sent, not
     // just the selected text.
     Region r = TopLevelExpressionRegion(userSelection.start);
-    Listener.previousCommands.Add(RegionRTF(r));
+    string rtf = RegionRTF(r);
     string s = RegionText(r);
     RestoreUserSelection();
     // Text that still contains a prompt caret spans more than one prompt, so it is not evaluated.
@@ -787,6 +791,8 @@ public partial class CodeBox : RichTextBox {
         + " and try again", "Can't find the expression",
         MessageBoxButtons.OK);
     else {
+      // A command is recorded with its length only when it is evaluated.
+      Listener.previousCommands.Add(rtf);
       Listener.previousCommandLengths.Add(s.Length);
       if
         (FindForm() is Listener)
@@ -1140,6 +1146,8 @@ public partial class CodeBox : RichTextBox {
           SetRegionText(replaceRegion, newText + (char) match);
       else
         SetRegionText(replaceRegion, newText);
+      // The caret stays just after newText, so it moves back by as much as the text shrank.
+      userSelection.start += newText.Length - oldText.Length;
       return true;
     } else
       return false;

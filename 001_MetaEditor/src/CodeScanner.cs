@@ -223,7 +223,7 @@ namespace Meta.Editor {
 		}
 
 		/// <summary>True iff the line position indicates the first line or a line with no chars</summary>
-		public bool IsBlankLine {get {return (lineNumber < 0 | lineNumber >= lines.Length| lines[lineNumber].Length == 0); }}
+		public bool IsBlankLine {get {return (lineNumber < 0 || lineNumber >= lines.Length || lines[lineNumber].Length == 0); }}
 
 		/// <summary> Defs were starting to show up tucked at the end of the previous expression, when
 		/// third-clicking over the associated value.  This methods checks for if that happened</summary>
@@ -267,7 +267,7 @@ namespace Meta.Editor {
 				if (AtBeginningOfBuffer) {
 					// When the scan ran off the buffer start, the position is pulled back to index
 					// zero unless the caller asked otherwise.
-					if (leaveInBuffer) { charIndex = 0; lineNumber = 0; charNumber = 0; } }
+					if (leaveInBuffer) { charIndex = 0; lineNumber = 0; charNumber = 0; lineLength = lines[0].Length; } }
 				else if (charIndex > 0 && CurrentChar != '\'') Forward();
 				return charIndex;
 				} // end of if openParen

@@ -259,8 +259,9 @@ public partial class Editor : Form
       
         if (System.IO.File.Exists(fileName)) {
 	  FileName = fileName;
+	  System.IO.FileStream fs = null;
 	  try {
-	      System.IO.FileStream fs =
+	      fs =
 		System.IO.File.Open(fileName, System.IO.FileMode.Open,
 				    System.IO.FileAccess.Read);
 	      // Files over 50000 bytes are opened with undo turned off.
@@ -298,6 +299,8 @@ public partial class Editor : Form
 		      MessageBoxButtons.OK,
 		      MessageBoxIcon.Warning);
 	      Inspector.Inspect(e);
+	  } finally {
+	      if (fs != null) fs.Close();
 	  }
         } else {
 	   MessageBox.Show("Couldn't find the file " + fileName,
@@ -305,6 +308,7 @@ public partial class Editor : Form
 		      MessageBoxButtons.OK,
 		      MessageBoxIcon.Warning);
 	     Text = Name = "Untitled";
+	     AddToEditorTable();
 	}
 	// Clearing Modified and calling EditorInit only after the load means the TextChanged handler
 	// is not yet attached while the file loads, so the title does not show " *".
@@ -330,6 +334,7 @@ public partial class Editor : Form
       // ApplicationExit is a static event. Unhooking here keeps the static event from referring to
       // a disposed form.
       Application.ApplicationExit -= new EventHandler(HandleQuit);
+      if (arglistTimer != null) arglistTimer.Dispose();
       code.Clear();
       if (disposing)
       {
@@ -1566,10 +1571,11 @@ public partial class Editor : Form
     }
 
     /// <summary>
-    /// Fires on each timer tick; SetArglistText stops the timer, so documentation is shown at most
-    /// once per caret move.
+    /// The timer is stopped at its first tick, so documentation is shown at most once per caret
+    /// move.
     /// </summary>
     private void ShowDocumentation(object sender, EventArgs e) {
+        arglistTimer.Stop();
         if (arglistOperator != null) {
 	    Procedure proc = Parser.CheckFbinding(arglistOperator);
 	    if (proc != null) {

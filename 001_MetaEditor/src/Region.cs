@@ -39,8 +39,8 @@ namespace Meta.Editor {
 				this.length = 0;}
 			else if (l < 0) {
 				// A negative length means p is the end, so with p = 10 and l = -3 the Region
-				// starts at 13 with length 3.
-				this.start = p - l;
+				// starts at 7 with length 3.
+				this.start = p + l;
 				this.length = -l;}
 			else {
 				this.start = p;

@@ -50,11 +50,11 @@ namespace Meta {
 				goto doublePhase;
 			    }
 			    
-			    // Unlike "+", this loop is not checked, so int subtraction here wraps on overflow.
+			    // As in "+", int subtraction here is checked, so overflow raises an exception.
 			    for (; i < args.Length; i++) {
 				object arg = args[i];
 				if (arg is int)
-				    iDifference -= (int) arg;
+				    iDifference = checked(iDifference - (int) arg);
 				else
 				    break;
 			    }

@@ -61,11 +61,17 @@ namespace Meta
                 raw.Read();
             }
             commandArgument = 0;
+            // An argument may be negative; \u writes code points above 32767 so.
+            bool negative = raw.Peek() == '-';
+            if (negative)
+                raw.Read();
             while (Char.IsDigit((char) (ch = raw.Peek()))) //Read command argument
             {
                 commandArgument = commandArgument*10 + ch - ((int) '0');
                 raw.Read();
             }
+            if (negative)
+                commandArgument = -commandArgument;
             // The single space that ends a control word belongs to the syntax, but a following
             // backslash starts the next command and must be kept.
             if (ch != '\\')
@@ -112,11 +118,12 @@ namespace Meta
                                 return ReadHexDigit()*16 + ReadHexDigit();
                             case (int) '{':
                             case (int) '}':
+                            case (int) '\\':
                                 return ch;
                             default:
                                 ReadCommand(ch);
                                 if (CommandIs("u"))
-                                    return commandArgument;
+                                    return commandArgument < 0 ? commandArgument + 65536 : commandArgument;
                                 if (CommandIs("viewkind") || (inPreamble && CommandIs("pard")))
                                     return gotViewkind;
                                 if (CommandIs("rdblquote"))

@@ -435,8 +435,7 @@ namespace Meta
       try 
         {
         StringWriter  w = new StringWriter();
-        // Printing is capped at 50 whatever maxLength is passed.
-        int maxLengthVariable = 50;
+        int maxLengthVariable = maxLength;
         new TupleWriter(w).WriteTuple(tuple, ref maxLengthVariable);
         return w.ToString();
         }
@@ -445,7 +444,7 @@ namespace Meta
       }
 
     /// <summary>
-    /// A limit of -1 is passed here, in contrast to the 50 used by SafeWriteToString.
+    /// A limit of -1 is passed here, in contrast to the maxLength used by SafeWriteToString.
     /// </summary>
     public void WriteTuple (Object t) 
       { int ignoreIt = -1; WriteTuple(t, ref ignoreIt); }

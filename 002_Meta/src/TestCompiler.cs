@@ -195,13 +195,21 @@ namespace Meta
 		}
 
 		/// <summary>
-		/// Unlike ExampleCompiler, nothing is popped between body expressions, so each body
-		/// expression leaves its value on the stack before ret.
+		/// As in ExampleCompiler, all values but the last are popped, so the body leaves only its
+		/// final value on the stack before ret.
 		/// </summary>
 		public override void EmitBody(Expression[] b, object e)
 		{
 			for(int i=0; i < (b.Length); i++)
+			{
 				b[i].Compile(e, this);
+				if(i != (b.Length -1))
+				{
+					intILGenerator.Emit(OpCodes.Pop);
+					floatILGenerator.Emit(OpCodes.Pop);
+					doubleILGenerator.Emit(OpCodes.Pop);
+				}
+			}
 		}
 
 		public override void EmitVariableAssignment(VariableAssignment a, object e)

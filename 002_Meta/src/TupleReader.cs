@@ -120,12 +120,11 @@ namespace Meta {
    */
 
   public String ReadToken() {
-      // Reads up to the next delimiter; at end of input NextChar throws instead of the loop
-      // stopping there.
+      // Reads up to the next delimiter or the end of input.
       SwallowWhitespace();
       ArrayList chars = new ArrayList();
       
-      while (!DelimiterP(PeekChar())) {
+      while (!DelimiterP(PeekChar()) && !IsAtEof()) {
 	chars.Add(NextChar());
       }
 
@@ -279,13 +278,13 @@ namespace Meta {
 
       // Gobble the "[".
       NextChar();
-      SwallowWhitespace();
+      SwallowWhitespaceAndComments();
 
       // Read in the list of tuples
 
       while (PeekChar() != ']') {
 	list.Add(ReadTuple());
-	SwallowWhitespace();
+	SwallowWhitespaceAndComments();
       }
       
       // Gobble the "]".

@@ -175,10 +175,14 @@ namespace MIDISupport
 			{
 				EventCounter=EventCounter+1;
 			}
-			// The other track's events go in before this end-of-track, bringing their own
+			// Copies of the other track's events go in before this end-of-track, bringing their own
 			// end-of-track along; UpdateLength then drops every end-of-track after the first one
-			// found. The events are shared by reference, not cloned.
-			events.InsertRange(EventCounter, (ICollection)sometrack.events);
+			// found.
+			foreach (AnEvent someEvent in sometrack.events)
+			{
+				events.Insert(EventCounter,new AnEvent(someEvent));
+				EventCounter=EventCounter+1;
+			}
 			UpdateLength();
 		}
 	/// <summary>
@@ -206,10 +210,14 @@ namespace MIDISupport
 				Console.WriteLine("Inconsistent track Type in track comparison MTrk::IsSame()");
 				flag = false;
 			}
+			if (events.Count!=sometrack.events.Count)
+			{
+				Console.WriteLine("Inconsistent number of events in track comparison MTrk::IsSame()");
+				return false;
+			}
 			ResetCounter();
 			sometrack.ResetCounter();
-			// Only this track's count bounds the loop, so a shorter sometrack fails at the index
-			// unless an earlier mismatch breaks out.
+			// The counts are equal here, so the loop stays inside both tracks.
 			while (EventCounter<events.Count)		// Compare all events.
 			{
 				// Events are not the same return false.
@@ -292,15 +300,13 @@ namespace MIDISupport
 				//Particular event being examined has a different timestamp.
 				if ((int)oldTempo != newTempo)
 				{
-					timefactor = (double)((AnEvent)events[EventCounter]).TimeStamp*(((double)newTempo/(oldTempo)));
+					timefactor = (double)((AnEvent)events[EventCounter]).TimeStamp*(((double)oldTempo/(newTempo)));
 					((AnEvent)events[EventCounter]).NewTimeStamp((int)timefactor);
 				}
 				EventCounter++;
 			}
-			// Every old tempo event (0x51 = 81) is dropped and one with the new tempo is put
-			// first, so the track ends with exactly one tempo event.
-			RemoveMetaEvents(0x51);
-			events.Insert(0,new AnEvent("tempo "+newTempo.ToString()));
+			// The tempo events stay: with the delta times scaled by old / new tempo, each part
+			// plays at the new tempo under its own tempo event.
 			UpdateLength();
 		}
 

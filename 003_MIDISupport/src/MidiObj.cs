@@ -107,7 +107,8 @@ namespace MIDISupport
 		/// </summary>
 		/// <remarks>Ctor for new string "token".</remarks>
 		/// <param name="token">string token to compose midifile from.  "token" is either a note or a file name.</param>
-		public MidiObj(string token)	
+		/// <remarks>It starts as the default object, which a word that is none of these keeps.</remarks>
+		public MidiObj(string token) : this()
 		{
 			FileStream midifile;
 			BinaryReader br;
@@ -135,18 +136,24 @@ namespace MIDISupport
 						Console.Read();	// Waits for user to press key, query's Stdin
 					}
 					br = new BinaryReader(midifile);
-					Head = new MThd(br);
-					Tracks = new MTrk[NumTracks];
-					// Tracks are read in sequence from one reader, so each MTrk constructor must
-					// consume exactly its own chunk.
-					for (int i=0;i<NumTracks;i++)
+					try
 					{
-						Tracks[i] = new MTrk(br);
+						Head = new MThd(br);
+						Tracks = new MTrk[NumTracks];
+						// Tracks are read in sequence from one reader, so each MTrk constructor
+						// must consume exactly its own chunk.
+						for (int i=0;i<NumTracks;i++)
+						{
+							Tracks[i] = new MTrk(br);
+						}
 					}
-					br.Close();
-					midifile.Close();
+					finally
+					{
+						br.Close();
+						midifile.Close();
+					}
 				}
-				else if (parsed.Length>1)	// Midifile created from composition
+				else if (parsed.Length>1 && parsed[0]!="Instr")	// Midifile created from composition
 				{
 					MidiObj temp = new MidiObj();
 					temp = temp.Compose(token);
@@ -166,7 +173,7 @@ namespace MIDISupport
 					Tracks[0].AppendEvent(new AnEvent(token));
 					Tracks[0].UpdateLength();
 				}
-				else if ((ch[0]>='A' && ch[0]<='G') || (ch[1]>='A' && ch[1]<='G'))	// Midifile created from note, allows accidentals.
+				else if ((ch[0]>='A' && ch[0]<='G') || (ch.Length>1 && ch[1]>='A' && ch[1]<='G'))	// Midifile created from note, allows accidentals.
 				{
 					Head = new MThd();
 					Tracks = new MTrk[1];
@@ -292,22 +299,27 @@ namespace MIDISupport
 				fs = new FileStream(FileName,FileMode.Create,FileAccess.Write);
 			}
 			BinaryWriter bWriter = new BinaryWriter(fs);
-			// Only the first track has its Length recomputed before the header and track headers
-			// are written.
-			Tracks[0].UpdateLength();
-			Head.Write(bWriter);
-			for (i=0;i<NumTracks;i++)
+			try
 			{
-				if(Tracks[i].Write(bWriter)==0)
+				// Only the first track has its Length recomputed before the header and track
+				// headers are written.
+				Tracks[0].UpdateLength();
+				Head.Write(bWriter);
+				for (i=0;i<NumTracks;i++)
 				{
-					Console.WriteLine("Error in MidiObj.Save().");
-					return 0;
+					if(Tracks[i].Write(bWriter)==0)
+					{
+						Console.WriteLine("Error in MidiObj.Save().");
+						return 0;
+					}
 				}
 			}
-			// IsModified is set true even after a successful save.
-			IsModified = true;
-			bWriter.Close();
-			fs.Close();
+			finally
+			{
+				bWriter.Close();
+				fs.Close();
+			}
+			IsModified = false;
 			return 1;
 		}
 	/// <summary>
@@ -371,9 +383,9 @@ namespace MIDISupport
 				this.Tracks[i].ResetCounter();
 				while (this.Tracks[i].EventCounter<Tracks[i].events.Count)
 				{
-					// Anything outside the channel event range 128-239 (0x80-0xEF) is removed,
-					// including meta events and end-of-track.
-					if (((AnEvent)this.Tracks[i].events[Tracks[i].EventCounter]).EventType>239 || ((AnEvent)this.Tracks[i].events[Tracks[i].EventCounter]).EventType<128)
+					// An event without a status byte (below 128, 0x80) was never set and is removed;
+					// channel, system and meta events stay.
+					if (((AnEvent)this.Tracks[i].events[Tracks[i].EventCounter]).EventType<128)
 					{
 						this.Tracks[i].events.RemoveAt(Tracks[i].EventCounter);
 					}
@@ -491,7 +503,7 @@ namespace MIDISupport
 			ch[0] = ' ';
 			// Each word becomes its own MidiObj and is appended in order; a tempo or instrument
 			// word takes the word after it as its value.
-			string[] words = composition.Split(ch,1000);
+			string[] words = composition.Split(ch,1000,StringSplitOptions.RemoveEmptyEntries);
 			for (int i = 0; i < words.Length; i++)
 			{
 				string s = words[i];

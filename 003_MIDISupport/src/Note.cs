@@ -59,8 +59,8 @@ namespace MIDISupport
 			Tempo = 120;
 			Instrument = 1;
 			Percussion=false;
-			// A token shorter than two characters that does not start with A-G fails on ch[1].
-			if ((ch[0]>='A' && ch[0]<='G') || (ch[1]>='A' && ch[1]<='G'))	// Midifile created from note, allows accidentals.
+			// A token that matches no branch leaves OnEvent and OffEvent null; Compose drops it.
+			if ((ch[0]>='A' && ch[0]<='G') || (ch.Length>1 && ch[1]>='A' && ch[1]<='G'))	// Midifile created from note, allows accidentals.
 			{
 
 				if (ch[0]>='A' && ch[0]<='G')
@@ -102,7 +102,7 @@ namespace MIDISupport
 				else	// ch[1]>= 1.) |A-G|1-7
 				{
 
-					// The leading digit is parsed but not used in the events built below.
+					// The leading digit is the octave, passed before the note name as MidiObj does.
 					timefactor=Convert.ToInt32(token.Substring(0,1),10);
 					if (ch.Length==2 || (ch.Length>2 && (ch[2]!='#' && ch[2]!='b')))	// Octave 1-7
 					{
@@ -130,9 +130,9 @@ namespace MIDISupport
 							sOne = token.Substring(1,2);
 						}
 					}
-					OnEvent = new AnEvent("on "+sOne);
+					OnEvent = new AnEvent("on "+timefactor.ToString()+" "+sOne);
 					OnEvent.NewTimeStamp(0);
-					OffEvent = new AnEvent("off "+sOne);
+					OffEvent = new AnEvent("off "+timefactor.ToString()+" "+sOne);
 					OffEvent.NewTimeStamp((int)((double)64*(double)((double)1/((double)Duration/(double)4))));
 				}
 			}
@@ -261,8 +261,9 @@ namespace MIDISupport
 				{
 					if(!((Note)NotesList[i]).Percussion)
 					{
+						// Instrument numbers count from 1, program numbers from 0.
 						j =((Note)NotesList[i]).Instrument;
-						changeInstr.Data[0] =(byte) j;
+						changeInstr.Data[0] =(byte) (j-1);
 						changeInstr.WriteEvent(bWriter);
 						notedur = ((Note)NotesList[i]).Instrument;
 					}
@@ -288,7 +289,7 @@ namespace MIDISupport
 			string helpInstr = "";
 			AnEvent assessment = new AnEvent();
 			ch[0]= ' '; // Parse through whitespace.
-			tokens = token.Split(ch,1000);
+			tokens = token.Split(ch,1000,StringSplitOptions.RemoveEmptyEntries);
 
 
 			for(i = 0;i<tokens.Length;i++)
@@ -310,7 +311,7 @@ namespace MIDISupport
 				{
 					helpInstr = tokens[i+1];
 					j = 2;
-					while(!IsCompositionToken(tokens[i+j]) && (tokens[i+j]!="Tempo" || tokens[i+j]!="tempo"))
+					while(i+j<tokens.Length && !IsCompositionToken(tokens[i+j]) && (tokens[i+j]!="Tempo" && tokens[i+j]!="tempo"))
 					{
 						helpInstr=helpInstr +' '+ tokens[i+j];
 						j++;
@@ -321,6 +322,12 @@ namespace MIDISupport
 				else
 				{
 					Notes.Add(new Note(tokens[i]));
+					// A word that is no note, such as part of an instrument name, gives no note.
+					if (((Note)Notes[Notes.Count-1]).OnEvent == null)
+					{
+						Notes.RemoveAt(Notes.Count-1);
+						continue;
+					}
 					((Note)Notes[Notes.Count-1]).ChangeTempo(tempo);
 					((Note)Notes[Notes.Count-1]).ChangeInstrument(helpInstr);
 				}

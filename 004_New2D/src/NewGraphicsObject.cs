@@ -266,12 +266,14 @@ public class Noise
   /// </summary>
   public static float Noise2D(float x, float y)
     {
-    // Only non-negative coordinates give valid indices. The cast truncates toward zero and % keeps
-    // the sign of its left operand.
-    int ix = (int) x;
-    int iy = (int) y;
+    // The lattice point is the one below, also for negative coordinates, and its indices are
+    // wrapped into 0..254 whatever their sign.
+    int ix = (int) Math.Floor(x);
+    int iy = (int) Math.Floor(y);
     float dx = x - ix;
     float dy = y - iy;
+    ix = (ix % arrayMask + arrayMask) % arrayMask;
+    iy = (iy % arrayMask + arrayMask) % arrayMask;
     float idx = 1 - dx;
     float idy = 1 - dy;
     return  idx * idy * noiseArray[ix % arrayMask, iy % arrayMask] + 
@@ -285,10 +287,12 @@ public class Noise
   /// </summary>
   public static float SignedNoise2D(float x, float y)
     {
-    int ix = (int) x;
-    int iy = (int) y;
+    int ix = (int) Math.Floor(x);
+    int iy = (int) Math.Floor(y);
     float dx = x - ix;
     float dy = y - iy;
+    ix = (ix % arrayMask + arrayMask) % arrayMask;
+    iy = (iy % arrayMask + arrayMask) % arrayMask;
     float idx = 1 - dx;
     float idy = 1 - dy;
     return ( idx * idy * noiseArray[ix % arrayMask, iy % arrayMask] + 

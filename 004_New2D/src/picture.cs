@@ -93,9 +93,8 @@ namespace New2D
 	    myGraphics.TranslateTransform(-b.Left, -b.Top);
 	
             // Use a default black pen and transparent brush for drawing
-	    Render(myGraphics,
-		   new Pen(Color.FromName("Black"), 1.0F),
-		   null);
+	    using (Pen pen = new Pen(Color.FromName("Black"), 1.0F))
+		Render(myGraphics, pen, null);
 
 	    // Return the new image to the caller
 	    myGraphics.Dispose();
@@ -125,11 +124,13 @@ namespace New2D
 	    Graphics mg = Graphics.FromImage(m);
             // No translation is applied here, so the picture lands at its own coordinates rather
             // than at the bounding-box corner as in PictureToBitmap.
-            Render(mg, new Pen(Color.FromName("Black"), 1.0F), null);
+            using (Pen pen = new Pen(Color.FromName("Black"), 1.0F))
+                Render(mg, pen, null);
             mg.Dispose();
             // The hdc has to be released before the Graphics that lent it is disposed.
             g.ReleaseHdc(hdc);
             g.Dispose();
+            bitmap.Dispose();
 
 	    return m;
 	}
