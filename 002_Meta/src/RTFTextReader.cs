@@ -61,7 +61,7 @@ namespace Meta
                 raw.Read();
             }
             commandArgument = 0;
-            // An argument may be negative; \u writes code points above 32767 so.
+            // An argument may be negative, as \u gives code points above 32767.
             bool negative = raw.Peek() == '-';
             if (negative)
                 raw.Read();

@@ -105,9 +105,8 @@ namespace MIDISupport
 		/// <summary>
 		/// Uses string to either create composition object, note object, or use the string as a filename for a midi file and creates object accordingly.
 		/// </summary>
-		/// <remarks>Ctor for new string "token".</remarks>
+		/// <remarks>Ctor for new string "token". It starts as the default object, which a word that is none of these keeps.</remarks>
 		/// <param name="token">string token to compose midifile from.  "token" is either a note or a file name.</param>
-		/// <remarks>It starts as the default object, which a word that is none of these keeps.</remarks>
 		public MidiObj(string token) : this()
 		{
 			FileStream midifile;
