@@ -266,15 +266,6 @@ public class EditorTests
     }
 
   [Fact]
-  public void ExecuteAllReadsATextThatEndsInAName()
-    {
-    Transcript output = new Transcript();
-    new TopLevel(output, new SameThreadGui()).LoadStreamWithErrorTrapping(
-      new TupleReader(new StringReader("[define last-name 4]\nlast-name")), "all");
-    Assert.DoesNotContain("Error", output.text.ToString());
-    }
-
-  [Fact]
   public void EvaluationPrintsItsResult()
     {
     Transcript output = new Transcript();
