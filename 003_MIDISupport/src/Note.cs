@@ -321,13 +321,11 @@ namespace MIDISupport
 				}
 				else
 				{
-					Notes.Add(new Note(tokens[i]));
-					// A word that is no note, such as part of an instrument name, gives no note.
-					if (((Note)Notes[Notes.Count-1]).OnEvent == null)
-					{
-						Notes.RemoveAt(Notes.Count-1);
+					Note note = new Note(tokens[i]);
+					// A word that is no note, such as part of an instrument name, is left out.
+					if (note.OnEvent == null)
 						continue;
-					}
+					Notes.Add(note);
 					((Note)Notes[Notes.Count-1]).ChangeTempo(tempo);
 					((Note)Notes[Notes.Count-1]).ChangeInstrument(helpInstr);
 				}
